@@ -49,8 +49,8 @@ namespace QuadeLin.Tests
 		{
 			Image image = ImageTests.Load("anim.gif");
 
-			Assert.Equal(new[] { "ff0000ff", "00ff00ff", "0000ffff" }, image._frames.Select(f => ImageTests.Hex(f._texture).Substring(0, 8)));
-			Assert.All(image._frames, f => Assert.Equal(string.Concat(Enumerable.Repeat(ImageTests.Hex(f._texture).Substring(0, 8), 4)), ImageTests.Hex(f._texture)));
+			Assert.Equal(new[] { "ff0000ff", "00ff00ff", "0000ffff" }.Select(c => string.Concat(Enumerable.Repeat(c, 4))),
+				image._frames.Select(f => ImageTests.Hex(f._texture)));
 			Assert.Equal(new[] { 0.3f, 0.2f, 0.1f }, image._frames.Select(f => f._delayTime));
 		}
 
@@ -106,6 +106,7 @@ namespace QuadeLin.Tests
 			Assert.Equal(0, shown);
 			for(int frame = 0; frame < 3; frame++)
 			{
+				// The frame was shown no earlier than this, so it may leave no earlier than this plus its delay.
 				float shownSince = before;
 				while(shown == frame && Time.realtimeSinceStartup < shownSince + 5)
 				{
