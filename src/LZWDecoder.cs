@@ -50,6 +50,7 @@ namespace QuadeLin
 			_bytes = 0;
 			_previousCode = -1;
 			_indexList = new List<int[]>();
+			InitializeDictionary();
 		}
 
 		private void SetCodeSize(int newCodeSize)

@@ -233,7 +233,7 @@ namespace QuadeLin
 		{
 			if(data == null || index < 0)
 				return false;
-			if(index > data.Length)
+			if(index >= data.Length)
 				return false;
 			bool ret = false;
 			int skip = data[index++];
@@ -274,7 +274,7 @@ namespace QuadeLin
 		{
 			if(data == null || index < 0)
 				return false;
-			if(index > data.Length)
+			if(index >= data.Length)
 				return false;
 			bool ret = false;
 			int skip = data[index++];
@@ -358,7 +358,7 @@ namespace QuadeLin
 					InternalFrame current = _frames[i];
 					InternalFrame previous = _frames[i - 1];
 
-					if(previous._disposalMethod == DISPOSAL_METHOD.OVERWRITE)
+					if(previous._disposalMethod == DISPOSAL_METHOD.OVERWRITE || previous._disposalMethod == DISPOSAL_METHOD.UNSPECIFIED)
 					{
 						if(current._hasTransparency || _imageWidth != current._texture.width || _imageHeight != current._texture.height)
 						{

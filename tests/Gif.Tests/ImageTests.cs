@@ -19,6 +19,7 @@ namespace QuadeLin.Tests
 	// anim.gif        2x2 frames red (global table), lime, blue (local tables), delays 30, 20, 10 cs
 	// disposal.gif    4x4, 7 frames with partial frames and every disposal method, delays 10 cs
 	// noise.gif       80x80 random noise in 256 colours: 12-bit codes and a clear code
+	// unspecified.gif disposal.gif with each do-not-dispose frame's disposal left unspecified
 	public class LoadTests
 	{
 		[Fact]
@@ -122,10 +123,12 @@ namespace QuadeLin.Tests
 
 	public class DrawTests
 	{
-		[Fact]
-		public void DrawsBackgroundKeptFramesThenCurrentFrame()
+		[Theory]
+		[InlineData("disposal.gif")]
+		[InlineData("unspecified.gif")]
+		public void DrawsBackgroundKeptFramesThenCurrentFrame(string name)
 		{
-			Image image = ImageTests.Load("disposal.gif");
+			Image image = ImageTests.Load(name);
 			string[] at = { "10,20 4x4", "11,21 2x2", "12,22 2x2", "10,20 4x4", "10,20 4x4", "10,20 2x2", "10,20 4x4" };
 			int[][] kept = {
 				new int[0],
