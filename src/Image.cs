@@ -19,7 +19,7 @@ namespace QuadeLin
 		private float _timeForNextImage;
 		private Rect _drawRect;
 
-		private bool resetAnimation;
+		private bool _resetAnimation;
 
 		public bool Load(byte[] rawData)
 		{
@@ -31,24 +31,24 @@ namespace QuadeLin
 
 			bool ret = false;
 
-			Parser _parser = new Parser();
+			Parser parser = new Parser();
 
-			if(_parser.Parse(rawData))
+			if(parser.Parse(rawData))
 			{
-				_internalFrames = _parser._frames;
+				_internalFrames = parser._frames;
 
 				_frames = new List<Frame>();
 				for(int i = 0; i < _internalFrames.Count; i++)
 					_frames.Add(_internalFrames[i].GetBaseFrame());
 
-				_width = _parser._imageWidth;
-				_height = _parser._imageHeight;
-				_backgroundColor = _parser.GetBackgroundColor();
-				_background = _parser._background;
+				_width = parser._imageWidth;
+				_height = parser._imageHeight;
+				_backgroundColor = parser.GetBackgroundColor();
+				_background = parser._background;
 
 				System.GC.Collect();
 
-				resetAnimation = true;
+				_resetAnimation = true;
 
 				ret = true;
 			}
@@ -58,9 +58,9 @@ namespace QuadeLin
 
 		public void Animate()
 		{
-			if(resetAnimation)
+			if(_resetAnimation)
 			{
-				resetAnimation = false;
+				_resetAnimation = false;
 
 				if(_internalFrames != null && _internalFrames.Count > 0)
 				{

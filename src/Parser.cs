@@ -15,7 +15,7 @@ namespace QuadeLin
 		private bool _colorsSorted;
 		private int _colorResolution;
 		private bool _hasGlobalColorTable;
-		private int _backgroundColor;
+		private int _backgroundColorIndex;
 		private int _transparentColorIndex;
 		private float _pixelAspectRatio;
 
@@ -141,7 +141,7 @@ namespace QuadeLin
 			_hasGlobalColorTable = (packedByte & 128) == 0 ? false : true;
 			_globalColorTableSize = (int)Mathf.Pow(2, sizeOfGlobalColorTable);
 			index += 1;
-			_backgroundColor = data[index];
+			_backgroundColorIndex = data[index];
 			index += 1;
 			int pixelAspectRatioInt = data[index];
 			if(pixelAspectRatioInt != 0)
@@ -342,8 +342,8 @@ namespace QuadeLin
 		public Color32 GetBackgroundColor()
 		{
 			Color32 color = new Color32(0,0,0,0);
-			if(_backgroundColor != _transparentColorIndex && _globalColorTable != null && _backgroundColor >= 0 && _backgroundColor < _globalColorTable.Length)
-				color = _globalColorTable[_backgroundColor];
+			if(_backgroundColorIndex != _transparentColorIndex && _globalColorTable != null && _backgroundColorIndex >= 0 && _backgroundColorIndex < _globalColorTable.Length)
+				color = _globalColorTable[_backgroundColorIndex];
 			return color;
 		}
 
@@ -369,8 +369,8 @@ namespace QuadeLin
 					}
 					else if(previous._disposalMethod == DISPOSAL_METHOD.OVERWRITE_WITH_PREVIOUS)
 					{
-						foreach(int backPrev in previous._backgroundFrames)
-							current._backgroundFrames.Add(backPrev);
+						foreach(int prevBack in previous._backgroundFrames)
+							current._backgroundFrames.Add(prevBack);
 					}
 				}
 			}
@@ -378,10 +378,10 @@ namespace QuadeLin
 
 		private void CreateBackgroundTexture()
 		{
-			if(_backgroundColor != _transparentColorIndex && _globalColorTable != null && _backgroundColor >= 0 && _backgroundColor < _globalColorTable.Length)
+			if(_backgroundColorIndex != _transparentColorIndex && _globalColorTable != null && _backgroundColorIndex >= 0 && _backgroundColorIndex < _globalColorTable.Length)
 			{
 				_background = new Texture2D(1, 1, TextureFormat.RGBA32, false);
-				_background.SetPixel(0, 0, _globalColorTable[_backgroundColor]);
+				_background.SetPixel(0, 0, _globalColorTable[_backgroundColorIndex]);
 				_background.Apply();
 			}
 		}
