@@ -35,7 +35,7 @@ namespace QuadeLin
 				_usesTransparentColorIndex = (packedByte & 0x1) == 0 ? false : true;
 				_userInput = (packedByte & 0x2) == 0 ? false : true;
 
-				switch((byte)(packedByte & 0x1C))
+				switch(packedByte & 0x1C)
 				{
 					case 0x0: _disposalMethod = DISPOSAL_METHOD.UNSPECIFIED; break;
 					case 0x4: _disposalMethod = DISPOSAL_METHOD.OVERWRITE; break;

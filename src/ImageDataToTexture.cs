@@ -60,8 +60,7 @@ namespace QuadeLin
 
 		private static int[] SetupDeInterlaceTable(int height)
 		{
-			int[] deInterlaceTable = null;
-			deInterlaceTable = new int[height];
+			int[] deInterlaceTable = new int[height];
 			int currentSubLine = 0, dTableIndex = 0, skip = 8;
 			for(int j = 0; j < 4; j++)
 			{

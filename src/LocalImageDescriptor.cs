@@ -115,7 +115,7 @@ namespace QuadeLin
 				{
 					frame._disposalMethod = graphicControl._disposalMethod;
 					frame._hasTransparency = graphicControl._usesTransparentColorIndex;
-					frame._delayTime = (float)graphicControl._delayTime / 100.0f;
+					frame._delayTime = graphicControl._delayTime / 100.0f;
 				}
 				else
 				{

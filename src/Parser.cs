@@ -132,7 +132,7 @@ namespace QuadeLin
 			_imageHeight = Word(data, index);
 			index += CONST.WORD_SIZE;
 			packedByte = data[index];
-			sizeOfGlobalColorTable = (int)(packedByte & 7) + 1;
+			sizeOfGlobalColorTable = (packedByte & 7) + 1;
 			_colorsSorted = (packedByte & 8) == 0 ? false : true;
 			_colorResolution =
 				((packedByte & 16) == 0 ? 0 : 2) + 
