@@ -45,7 +45,7 @@ namespace QuadeLin
 				}
 
 				_delayTime = Parser.Word(data, index);
-				index += 2;
+				index += CONST.WORD_SIZE;
 				_transparentColorIndex = data[index];
 				index += 1;
 				index += 1; //skip 0x0

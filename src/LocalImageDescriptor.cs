@@ -26,13 +26,13 @@ namespace QuadeLin
 			int oldIndex = index;
 
 			_left = Parser.Word(data, index);
-			index += 2;
+			index += CONST.WORD_SIZE;
 			_top = Parser.Word(data, index);
-			index += 2;
+			index += CONST.WORD_SIZE;
 			_width = Parser.Word(data, index);
-			index += 2;
+			index += CONST.WORD_SIZE;
 			_height = Parser.Word(data, index);
-			index += 2;
+			index += CONST.WORD_SIZE;
 			packedByte = data[index++];
 
 			_interlaced = (packedByte & 64) == 0 ? false : true;
